@@ -5,6 +5,22 @@ using UnityEngine;
 namespace ReusableDialogueSystem
 {
     [Serializable]
+    public sealed class DialogueGraph
+    {
+        public string id;
+        public string startNodeId;
+        public List<DialogueNode> nodes = new List<DialogueNode>();
+
+        /// <summary>
+        /// The first node with this id, or null.
+        /// </summary>
+        public DialogueNode GetNode(string nodeId)
+        {
+            return nodes.Find(n => n != null && n.id == nodeId);
+        }
+    }
+
+    [Serializable]
     public sealed class DialogueNode
     {
         public string id;

@@ -2,15 +2,6 @@ using System;
 
 namespace ReusableDialogueSystem
 {
-    public enum DialogueTokenType
-    {
-        Text,
-        Pause,
-        TagStart,
-        TagEnd,
-        Event
-    }
-
     /// <summary>
     /// ShowLine and ShowChoices are coroutines; onSelected receives the index of the chosen item in
     /// the choices list.

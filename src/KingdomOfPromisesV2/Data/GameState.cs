@@ -131,7 +131,7 @@ namespace KingdomOfPromisesV2.Data
         }
 
         /// <summary>
-        /// The capital ignores progress flags and depends on the act alone; in Act1Menu every other
+        /// The capital ignores progress flags and depends on the act alone; in Act1 every other
         /// region shows BaseState.
         /// </summary>
         public PointRuntimeState GetPointRuntimeState(string pointId)
@@ -142,7 +142,7 @@ namespace KingdomOfPromisesV2.Data
             }
 
             MapPointProgress p = GetProgress(pointId);
-            if (p == null || Phase == RunPhase.Act1Menu)
+            if (p == null || Phase == RunPhase.Act1)
                 return PointRuntimeState.BaseState;
 
             if (p.RaidedAct1) return PointRuntimeState.RaidedState;

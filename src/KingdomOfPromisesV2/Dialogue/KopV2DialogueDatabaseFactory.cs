@@ -59,7 +59,7 @@ namespace KingdomOfPromisesV2.Dialogue
             if (string.IsNullOrEmpty(prefix)) return string.Empty;
             // A null state, Act1, or an untouched point always uses the first-act talk. So
             // second-act variants only play once the point has a recorded outcome.
-            if (state == null || state.Phase == RunPhase.Act1 || pointState == PointRuntimeState.Untouched)
+            if (state == null || state.Phase == RunPhase.Act1 || pointState == PointRuntimeState.BaseState)
                 return prefix + "_act1";
             if (pointState == PointRuntimeState.PromiseFulfilledState) return prefix + "_act2_fulfilled";
             if (pointState == PointRuntimeState.PromiseBrokenState) return prefix + "_act2_broken";

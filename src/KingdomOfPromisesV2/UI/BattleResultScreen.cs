@@ -38,7 +38,7 @@ namespace KingdomOfPromisesV2.UI
             var point = content.GetPoint(result.PointId);
             // With no point definition the region is treated as the base state, so the summary
             // still renders and the consequence falls back to the generic line.
-            var stateAfter = point != null ? state.GetPointRuntimeState(point.PointId) : PointRuntimeState.Base;
+            var stateAfter = point != null ? state.GetPointRuntimeState(point.PointId) : PointRuntimeState.BaseState;
             // The sentinel "order_none" must be checked before touching order, since GetOrder may
             // yield nothing for it and order.Title would then throw.
             var receipt = result.UsedOrderId == "order_none"

@@ -7,7 +7,6 @@ using UnityEngine.SceneManagement;
 using UnityEngine.EventSystems;
 using KingdomOfPromisesV2.Core;
 using KingdomOfPromisesV2.Data;
-using KingdomOfPromisesV2.Runtime;
 using KingdomOfPromisesV2.UI;
 
 namespace KingdomOfPromisesV2.UI

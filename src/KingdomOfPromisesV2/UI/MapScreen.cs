@@ -106,11 +106,11 @@ namespace KingdomOfPromisesV2.UI
                 Text text = button.GetComponentInChildren<Text>();
                 bool completed = state.IsPointCompleted(point.PointId);
                 bool available = IsPointAvailable(point, state, content);
-                bool selected = point.PointId == state.SelectedPointId;
+                bool isSelected = point.PointId == state.SelectedPointId;
                 // Completed points stay clickable so their report can still be read. Entering them
                 // is blocked separately through canEnter.
                 button.interactable = available || completed;
-                SetPointButtonVisual(button, selected, available, completed);
+                SetPointButtonVisual(button, isSelected, available, completed);
                 // When baked art is shown, the text label is blanked so that it does not draw over
                 // the artwork. Without art, the title and status are written as text instead.
                 bool usesBakedArt = ApplyPointButtonArt(point, state, available || completed);

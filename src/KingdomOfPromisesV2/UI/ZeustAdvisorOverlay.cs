@@ -132,7 +132,7 @@ namespace KingdomOfPromisesV2.UI
             if (portraitTimer > 0f) return;
             portraitTimer = Random.Range(0.4f, 0.7f);
 
-            if (active.Emotion == ZeustEmotion.Warning || active.Emotion == ZeustEmotion.Neutral)
+            if (active.Emotion == ZeustEmotion.Warning || active.Emotion == ZeustEmotion.Normal)
             {
                 SetPortrait(false);
                 return;
