@@ -1,5 +1,5 @@
 // Stand-in for Unity's assets and simple components (Sprite, Texture2D, Mesh, Font, AudioClip,
-// AudioSource, AudioListener, Camera, CanvasGroup) and the inspector attributes. There is no sound
+// AudioSource, AudioListener, Camera, Canvas, CanvasGroup) and the inspector attributes. There is no sound
 // device: an AudioSource keeps what it plays and reports it to the host.
 using System;
 using System.Linq;
@@ -108,6 +108,19 @@ namespace UnityEngine
         {
             get { return Engine.FindActive<Camera>().FirstOrDefault(camera => camera.enabled); }
         }
+    }
+
+    public enum RenderMode
+    {
+        ScreenSpaceOverlay
+    }
+
+    /// <summary>
+    /// The host draws every canvas as a screen-space overlay of its screen.
+    /// </summary>
+    public class Canvas : Behaviour
+    {
+        public RenderMode renderMode { get; set; }
     }
 
     public class CanvasGroup : Behaviour

@@ -66,3 +66,13 @@ namespace UnityEngine.InputSystem
         public TouchControl primaryTouch { get; } = new TouchControl();
     }
 }
+
+namespace UnityEngine.InputSystem.UI
+{
+    /// <summary>
+    /// The host's input dispatch stands in for the module.
+    /// </summary>
+    public class InputSystemUIInputModule : MonoBehaviour
+    {
+    }
+}

@@ -107,6 +107,13 @@ namespace UnityEngine.UI
         }
     }
 
+    /// <summary>
+    /// The host's input dispatch stands in for the raycast.
+    /// </summary>
+    public class GraphicRaycaster : MonoBehaviour
+    {
+    }
+
     public class LayoutElement : MonoBehaviour
     {
         public float minHeight { get; set; } = -1f;
