@@ -1,4 +1,5 @@
-using System.Linq;
+using System;
+using System.Collections.Generic;
 using KingdomOfPromisesV2.Core;
 using KingdomOfPromisesV2.Data;
 using KingdomOfPromisesV2.Editor;
@@ -46,11 +47,47 @@ namespace KingdomOfPromises.Tests
         }
 
         /// <summary>
-        /// The named text or button as the screen shows it, or null when it is not on screen.
+        /// The named text or button as the screen shows it, all its lines, or null when it is not
+        /// on screen.
         /// </summary>
         protected static string Line(string name)
         {
-            return Engine.Screen().Split('\n').FirstOrDefault(line => line.StartsWith("[" + name + "] ") || line.StartsWith(name + ": "));
+            string[] lines = Engine.Screen().Split('\n');
+            int index = Array.FindIndex(lines, line => line.StartsWith("[" + name + "] ") || line.StartsWith(name + ": "));
+            if (index < 0) return null;
+            var shown = new List<string> { lines[index] };
+            while (++index < lines.Length && lines[index].StartsWith("  ")) shown.Add(lines[index].Substring(2));
+            return string.Join("\n", shown);
+        }
+
+        /// <summary>
+        /// A new run, on the map with the advisor's welcome dismissed.
+        /// </summary>
+        protected static void NewGame()
+        {
+            Play();
+            Click("StartButton");
+            Click("IntroContinueButton");
+            Click("ZeustOkButton");
+        }
+
+        /// <summary>
+        /// Continues the given run from its save.
+        /// </summary>
+        protected static void ContinueRun(GameState state)
+        {
+            KopV2SaveSystem.Save(state);
+            Restart();
+            Click("ContinueButton");
+        }
+
+        /// <summary>
+        /// Presses space, a frame at a time, until the named object shows or the dialogue ends.
+        /// </summary>
+        protected static void TalkUntil(string name)
+        {
+            for (int i = 0; i < 600 && Engine.Find(name) == null; i++) Engine.Key("space");
+            Assert.NotNull(Engine.Find(name));
         }
 
         protected static GameState Saved()

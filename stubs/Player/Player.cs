@@ -54,11 +54,11 @@ namespace UnityStandIn
             string rest = string.Join(" ", words.Skip(1));
             switch (words[0].ToLowerInvariant())
             {
-                case "click": return Engine.Click(rest);
-                case "enter": return Engine.PointerEnter(rest);
-                case "exit": return Engine.PointerExit(rest);
-                case "key": return Engine.Key(rest);
-                case "drag": return words.Count == 3 && Engine.Drag(words[1], words[2]);
+                case "click": return Settle(Engine.Click(rest));
+                case "enter": return Settle(Engine.PointerEnter(rest));
+                case "exit": return Settle(Engine.PointerExit(rest));
+                case "key": return Settle(Engine.Key(rest));
+                case "drag": return words.Count == 3 && Settle(Engine.Drag(words[1], words[2]));
                 case "wait":
                     Engine.Wait(float.Parse(rest, System.Globalization.CultureInfo.InvariantCulture));
                     return true;
@@ -70,6 +70,16 @@ namespace UnityStandIn
                     Console.WriteLine("Commands: click NAME, drag NAME NAME, enter NAME, exit NAME, key NAME, wait SECONDS, show, quit");
                     return false;
             }
+        }
+
+        /// <summary>
+        /// A player's next action comes a few frames after the last, so what one input sets off
+        /// within those frames shows on the screen printed after it.
+        /// </summary>
+        private static bool Settle(bool done)
+        {
+            if (done) Engine.Wait(2 * Engine.FrameTime);
+            return done;
         }
 
         private static Dictionary<string, MethodInfo> MenuItems()

@@ -250,7 +250,7 @@ namespace KingdomOfPromisesV2.UI
             for (int i = 0; i < candidates.Length; i++)
             {
                 Transform found = FindDeep(root, candidates[i]);
-                if (found != null) return found;
+                if (found != null && found.gameObject.activeInHierarchy) return found;
             }
             return null;
         }
