@@ -90,6 +90,25 @@ namespace KingdomOfPromises.Tests
             Assert.NotNull(Engine.Find(name));
         }
 
+        /// <summary>
+        /// From the map: robs the village in its dialogue and answers the decree with the named
+        /// button, which starts the battle.
+        /// </summary>
+        protected static void RaidVillage(string answer)
+        {
+            Click("point_village_Button");
+            Click("EnterButton");
+            TalkUntil("Choice - Ограбить деревню");
+            Click("Choice - Ограбить деревню");
+            TalkUntil(answer);
+            Click(answer);
+        }
+
+        protected static ArmyUnitInstance Unit(string unitId, int slot, int hp)
+        {
+            return new ArmyUnitInstance { InstanceId = "u_test_" + unitId + "_" + slot, UnitId = unitId, Level = 1, CurrentHp = hp, FormationSlot = slot };
+        }
+
         protected static GameState Saved()
         {
             Assert.True(KopV2SaveSystem.TryLoad(out GameState state));

@@ -30,6 +30,7 @@ namespace UnityStandIn
         private static readonly List<(MonoBehaviour owner, string method, float due)> invokes = new List<(MonoBehaviour, string, float)>();
         private static readonly List<Object> pendingDestroy = new List<Object>();
         private static readonly List<Action> pendingInput = new List<Action>();
+        private static readonly List<Action> pendingEvents = new List<Action>();
         private static readonly List<string> sounds = new List<string>();
         private static readonly List<string> errors = new List<string>();
         private static readonly Dictionary<(Type, string), MethodInfo> messages = new Dictionary<(Type, string), MethodInfo>();
@@ -61,6 +62,7 @@ namespace UnityStandIn
             invokes.Clear();
             pendingDestroy.Clear();
             pendingInput.Clear();
+            pendingEvents.Clear();
             sounds.Clear();
             errors.Clear();
             QuitRequested = false;
@@ -68,8 +70,9 @@ namespace UnityStandIn
         }
 
         /// <summary>
-        /// One frame: Start, queued input, due Invokes, Update, coroutines waiting on a frame,
-        /// LateUpdate, then the destructions asked for during the frame.
+        /// One frame: Start, the devices' presses, due Invokes, Update, the UI events the presses
+        /// cause (the event system's turn), coroutines waiting on a frame, LateUpdate, then the
+        /// destructions asked for during the frame.
         /// </summary>
         public static void Step()
         {
@@ -99,6 +102,10 @@ namespace UnityStandIn
                 if (Live(behaviour) && behaviour.started) Send(behaviour, "Update");
             }
 
+            Action[] events = pendingEvents.ToArray();
+            pendingEvents.Clear();
+            foreach (Action action in events) action();
+
             foreach (Coroutine routine in coroutines.ToArray())
             {
                 if (!routine.done && routine.resumeFrame <= FrameCount) Advance(routine);
@@ -125,9 +132,9 @@ namespace UnityStandIn
         /// </summary>
         public static bool Click(string name)
         {
-            return Input(name, target =>
+            return Input(name, PressMouse, target =>
             {
-                var data = new PointerEventData(PressMouse(target));
+                var data = new PointerEventData(Center(target));
                 if (!Raycastable(target)) return;
                 Execute<IPointerDownHandler>(target, handler => handler.OnPointerDown(data));
                 Execute<IPointerUpHandler>(target, handler => handler.OnPointerUp(data));
@@ -142,12 +149,11 @@ namespace UnityStandIn
         {
             GameObject onto = Find(ontoName);
             if (onto == null) return NotFound(ontoName);
-            return Input(name, target =>
+            return Input(name, PressMouse, target =>
             {
-                var start = new PointerEventData(PressMouse(target));
-                Vector2 endPoint = Center(onto);
-                Mouse.current.position.value = endPoint;
-                var end = new PointerEventData(endPoint);
+                var start = new PointerEventData(Center(target));
+                var end = new PointerEventData(Center(onto));
+                Mouse.current.position.value = end.position;
                 if (!Raycastable(target)) return;
                 Execute<IPointerDownHandler>(target, handler => handler.OnPointerDown(start));
                 Execute<IBeginDragHandler>(target, handler => handler.OnBeginDrag(start));
@@ -159,12 +165,12 @@ namespace UnityStandIn
 
         public static bool PointerEnter(string name)
         {
-            return Input(name, target => Execute<IPointerEnterHandler>(target, handler => handler.OnPointerEnter(new PointerEventData(Center(target)))));
+            return Input(name, target => { }, target => Execute<IPointerEnterHandler>(target, handler => handler.OnPointerEnter(new PointerEventData(Center(target)))));
         }
 
         public static bool PointerExit(string name)
         {
-            return Input(name, target => Execute<IPointerExitHandler>(target, handler => handler.OnPointerExit(new PointerEventData(Center(target)))));
+            return Input(name, target => { }, target => Execute<IPointerExitHandler>(target, handler => handler.OnPointerExit(new PointerEventData(Center(target)))));
         }
 
         /// <summary>
@@ -584,11 +590,15 @@ namespace UnityStandIn
             return null;
         }
 
-        private static bool Input(string name, Action<GameObject> action)
+        /// <summary>
+        /// The device part acts before the frame's Updates, the UI events after them.
+        /// </summary>
+        private static bool Input(string name, Action<GameObject> device, Action<GameObject> uiEvents)
         {
             GameObject target = Find(name);
             if (target == null) return NotFound(name);
-            pendingInput.Add(() => action(target));
+            pendingInput.Add(() => device(target));
+            pendingEvents.Add(() => uiEvents(target));
             Step();
             return true;
         }
@@ -599,12 +609,10 @@ namespace UnityStandIn
             return false;
         }
 
-        private static Vector2 PressMouse(GameObject target)
+        private static void PressMouse(GameObject target)
         {
-            Vector2 at = Center(target);
-            Mouse.current.position.value = at;
+            Mouse.current.position.value = Center(target);
             Mouse.current.leftButton.pressedFrame = FrameCount;
-            return at;
         }
 
         private static Vector2 Center(GameObject target)

@@ -861,9 +861,10 @@ namespace KingdomOfPromisesV2.Battle
 
                 // Unit ids and slots are parallel lists. When the slot list is shorter, the slot
                 // is derived from the index. An entry whose unit is unknown is skipped, but its
-                // index still counts.
+                // index still counts. These are the prince's formation slots, not legacy values,
+                // so they stand as they were.
                 int slot = i < savedSlots.Count ? savedSlots[i] : SuggestedEnemySlot(i, content.GetUnit(unitId));
-                E(result, slot, unitId);
+                result.Add(new EnemySlotData { SlotIndex = slot, UnitId = unitId });
             }
         }
 
@@ -908,12 +909,12 @@ namespace KingdomOfPromisesV2.Battle
                 if (state.IsLawBuffActive("law_manure_weapon_anointing")) { dmg += 1; rDmg += 1; }
                 if (state.IsLawBuffActive("law_boots_for_armor")) { armor += 1; rArmor += 1; }
                 if (state.IsLawBuffActive("law_army_supply_theft") && def.Role == UnitRole.Archer) rDmg += 2;
-                // The front check uses the normalised requested slot, before any fallback
-                // placement.
-                if (state.IsLawBuffActive("law_stand_pretty") && IsFrontSlot(NormalizeEnemySlot(slotIndex))) armor += 1;
+                // The front check uses the requested slot, already normalised by the formation
+                // builder, before any fallback placement.
+                if (state.IsLawBuffActive("law_stand_pretty") && IsFrontSlot(slotIndex)) armor += 1;
             }
 
-            int spawnSlot = ResolveSpawnSlot(battle.EnemyUnits, NormalizeEnemySlot(slotIndex), def.Role);
+            int spawnSlot = ResolveSpawnSlot(battle.EnemyUnits, slotIndex, def.Role);
             var enemy = new BattleUnitState
             {
                 RuntimeId = "e_" + battle.EnemyUnits.Count + "_" + unitId,

@@ -604,8 +604,9 @@ namespace KingdomOfPromisesV2.UI
         {
             for (var i = 0; i < 12; i++)
             {
-                var player = battle.PlayerUnits.FirstOrDefault(u => u.SlotIndex == i);
-                var enemy = battle.EnemyUnits.FirstOrDefault(u => u.SlotIndex == i);
+                // A living unit may stand where another fell; the living one is shown.
+                var player = battle.PlayerUnits.OrderBy(u => u.IsAlive ? 0 : 1).FirstOrDefault(u => u.SlotIndex == i);
+                var enemy = battle.EnemyUnits.OrderBy(u => u.IsAlive ? 0 : 1).FirstOrDefault(u => u.SlotIndex == i);
                 ApplySlot(playerSlotTexts[i], playerSlotImages[i], playerCardImages[i], playerSlotFills[i], playerStatusIcons[i], playerDeadOverlays[i], player, true, i);
                 ApplySlot(enemySlotTexts[i], enemySlotImages[i], enemyCardImages[i], enemySlotFills[i], enemyStatusIcons[i], enemyDeadOverlays[i], enemy, false, i);
                 ApplyOutline(playerOutlines[i], player, true, i, battle, actor);
@@ -971,7 +972,7 @@ namespace KingdomOfPromisesV2.UI
             var fallbackTarget = (actor.IsPlayer ? battle.EnemyUnits : battle.PlayerUnits)
                 .Where(u => u.IsAlive && !IsReserveSlot(u.SlotIndex))
                 .OrderBy(u => Mathf.Abs(ColumnOf(u.SlotIndex) - ColumnOf(actor.SlotIndex)))
-                .ThenBy(u => IsBackSlot(u.SlotIndex) ? 0 : 1)
+                .ThenBy(u => IsBackSlot(u.SlotIndex) ? 1 : 0)
                 .ThenBy(u => u.Hp)
                 .FirstOrDefault();
 
@@ -1011,13 +1012,13 @@ namespace KingdomOfPromisesV2.UI
                 return IsFrontSlot(target.SlotIndex) && adjacentFront.Any(u => u.RuntimeId == target.RuntimeId);
             }
 
-            // The fallback ordering is nearest column first, then back-row units before the
-            // others, then the lowest HP. Only the first unit in that order is attackable. Ties
-            // past HP are resolved by list order.
+            // The fallback ordering is nearest column first, then front-row units before the
+            // back row, then the lowest HP, as the battle logic orders it. Only the first unit in
+            // that order is attackable. Ties past HP are resolved by list order.
             var fallbackTarget = enemies
                 .Where(u => u.IsAlive && !IsReserveSlot(u.SlotIndex))
                 .OrderBy(u => Mathf.Abs(ColumnOf(u.SlotIndex) - actorColumn))
-                .ThenBy(u => IsBackSlot(u.SlotIndex) ? 0 : 1)
+                .ThenBy(u => IsBackSlot(u.SlotIndex) ? 1 : 0)
                 .ThenBy(u => u.Hp)
                 .FirstOrDefault();
 
