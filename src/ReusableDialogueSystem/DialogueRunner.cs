@@ -52,7 +52,9 @@ namespace ReusableDialogueSystem
             // Starting a new dialogue stops the old one without raising DialogueCompleted for it.
             if (_activeRoutine != null) StopCoroutine(_activeRoutine);
             _currentDialogueId = dialogueId;
-            _activeRoutine = StartCoroutine(Run(dialogueId));
+            Coroutine routine = StartCoroutine(Run(dialogueId));
+            // Run can end inside StartCoroutine; it has then cleared the id, and nothing plays.
+            _activeRoutine = _currentDialogueId != null ? routine : null;
         }
 
         public void StopCurrent()
@@ -69,22 +71,15 @@ namespace ReusableDialogueSystem
 
         private IEnumerator Run(string dialogueId)
         {
+            DialogueGraph graph = database != null ? database.GetDialogue(dialogueId) : null;
             if (database == null)
-            {
                 Debug.LogError("[DialogueRunner] Missing DialogueDatabase.", this);
-                yield break;
-            }
-
-            DialogueGraph graph = database.GetDialogue(dialogueId);
-            if (graph == null)
-            {
+            else if (graph == null)
                 Debug.LogError($"[DialogueRunner] Dialogue not found: {dialogueId}", this);
-                yield break;
-            }
 
-            // A blank startNodeId starts at the first node; an empty graph gives null and ends at
-            // once.
-            string nextNodeId = string.IsNullOrWhiteSpace(graph.startNodeId) ? (graph.nodes.Count > 0 ? graph.nodes[0].id : null) : graph.startNodeId;
+            // A blank startNodeId starts at the first node; a missing or empty graph gives null
+            // and ends at once.
+            string nextNodeId = graph == null ? null : string.IsNullOrWhiteSpace(graph.startNodeId) ? (graph.nodes.Count > 0 ? graph.nodes[0].id : null) : graph.startNodeId;
             int guard = 0;
 
             while (!string.IsNullOrWhiteSpace(nextNodeId))
@@ -138,9 +133,9 @@ namespace ReusableDialogueSystem
                 }
             }
 
-            // Reached on every exit from the loop, so normal ends and early breaks both hide the
-            // view and raise DialogueCompleted.
-            _view.Hide();
+            // Reached on every exit, so normal ends, early breaks and a missing dialogue all hide
+            // the view and raise DialogueCompleted.
+            if (_view != null) _view.Hide();
             _activeRoutine = null;
             string completedId = _currentDialogueId;
             _currentDialogueId = null;
