@@ -213,7 +213,7 @@ namespace UnityStandIn
 
         /// <summary>
         /// What is on screen: visible texts, buttons with their captions ("(off)" when they cannot
-        /// be used), and the sounds played since the last screen.
+        /// be used, "◀" on the selected one), and the sounds played since the last screen.
         /// </summary>
         public static string Screen()
         {
@@ -670,7 +670,8 @@ namespace UnityStandIn
             {
                 var caption = new List<string>();
                 CollectTexts(node, caption);
-                output.AppendLine("[" + gameObject.name + "] " + string.Join(" / ", caption).Replace("\n", " ") + (button.Usable ? "" : " (off)"));
+                bool selected = EventSystem.current != null && EventSystem.current.currentSelectedGameObject == gameObject;
+                output.AppendLine("[" + gameObject.name + "] " + string.Join(" / ", caption).Replace("\n", " ") + (button.Usable ? "" : " (off)") + (selected ? " ◀" : ""));
                 return;
             }
 
