@@ -188,6 +188,7 @@ namespace KingdomOfPromises.Tests
 
             Click("EndingConfirmButton");
             Assert.Equal("[ContinueButton] ПРОДОЛЖИТЬ (off)", Line("ContinueButton"));
+            Assert.Null(Line("ZeustSpeechText"));
             Restart();
             Click("ChronicleButton");
             Assert.Equal("ChronicleZmeeustLabel: НЕ ДОВЕРЯЙ БЛИЖНЕМУ СВОЕМУ", Line("ChronicleZmeeustLabel"));

@@ -79,8 +79,17 @@ namespace KingdomOfPromisesV2.Core
             bus.BattleResultConfirmed += ConfirmBattleResult;
             bus.DialogueSequenceCompleted += () => { state.PendingDialogueId = ""; state.Phase = RunPhase.Coronation; Save(); Show(KopV2ScreenIds.Coronation); };
             bus.CoronationConfirmed += Crown;
-            bus.EndingConfirmed += () => { KopV2SaveSystem.Delete(); Show(KopV2ScreenIds.MainMenu); };
-            bus.DefeatConfirmed += () => Show(KopV2ScreenIds.MainMenu);
+            bus.EndingConfirmed += () => { KopV2SaveSystem.Delete(); LeaveRun(); };
+            bus.DefeatConfirmed += LeaveRun;
+        }
+
+        /// <summary>
+        /// Back to the menu when a run ends; the advisor's messages of that run go with it.
+        /// </summary>
+        private void LeaveRun()
+        {
+            if (overlay != null) overlay.HideAdvisor();
+            Show(KopV2ScreenIds.MainMenu);
         }
 
         private GameState NewRun()
