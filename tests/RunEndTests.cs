@@ -99,6 +99,31 @@ namespace KingdomOfPromises.Tests
         }
 
         [Fact]
+        public void ContinueAfterTheCapitalFallsResumesAtTheResultAndTheOldKingsLastWords()
+        {
+            ContinueRun(RunAtTheCapital(RunPhase.Act1));
+            Click("point_capital_Button");
+            Click("EnterButton");
+            DismissAdvisor();
+            TalkUntil("RaidButton");
+            Click("RaidButton");
+            WinBattle();
+
+            Restart();
+            Click("ContinueButton");
+            Assert.Equal("ResultTitleText: ПОБЕДА", Line("ResultTitleText"));
+            Click("ConfirmBattleResultButton");
+            Engine.Wait(1f);
+
+            Restart();
+            Click("ContinueButton");
+            Engine.Wait(1f);
+            Assert.Equal("RegionDialogueSpeakerNameText: Принц", Line("RegionDialogueSpeakerNameText"));
+            TalkUntil("CoronationText");
+            Assert.Equal(RunPhase.Coronation, Saved().Phase);
+        }
+
+        [Fact]
         public void CoronationKeepsUpToHalfThePromisesBreaksTheRestAndStartsTheSecondAct()
         {
             GameState state = RunAtTheCapital(RunPhase.Coronation);

@@ -146,7 +146,9 @@ namespace KingdomOfPromisesV2.Core
             }
 
             state = loaded;
-            if (state.Phase == RunPhase.Coronation) Show(KopV2ScreenIds.Coronation);
+            if (state.CurrentBattle != null && state.CurrentBattle.IsFinished) Show(KopV2ScreenIds.BattleResult);
+            else if (!string.IsNullOrEmpty(state.PendingDialogueId)) Show(KopV2ScreenIds.RegionDialogue);
+            else if (state.Phase == RunPhase.Coronation) Show(KopV2ScreenIds.Coronation);
             else ShowMap();
         }
 
