@@ -1,6 +1,9 @@
 using System.Collections.Generic;
 using System.Linq;
 using ReusableDialogueSystem;
+using TMPro;
+using UnityEngine;
+using UnityStandIn;
 using Xunit;
 
 namespace KingdomOfPromises.Tests
@@ -52,6 +55,39 @@ namespace KingdomOfPromises.Tests
 
             string word = new string('а', 30);
             Assert.Equal(new[] { "Слово:", word, "конец." }, DialogueTextAutoSplitter.Split("Слово: " + word + " конец.", 20, 1));
+        }
+
+        [Fact]
+        public void SkipOnTheFirstPageThenOneClickTypesTheSecondPageOnceWithItsPause()
+        {
+            var body = new GameObject("BodyText").AddComponent<TextMeshProUGUI>();
+            TMP_TextInfo info = body.textInfo;
+            info.characterCount = 10;
+            info.pageCount = 2;
+            info.characterInfo = Enumerable.Range(0, 10).Select(i => new TMP_CharacterInfo { pageNumber = i / 5, isVisible = true }).ToArray();
+            info.pageInfo = new[] { new TMP_PageInfo { lastCharacterIndex = 4 }, new TMP_PageInfo { lastCharacterIndex = 9 } };
+            var typewriter = body.gameObject.AddComponent<TypewriterTextRenderer>();
+            typewriter.bodyText = body;
+            typewriter.StartCoroutine(typewriter.Play("ABCDE[pause:1]FGHIJ", null, null));
+
+            Engine.Wait(0.05f);
+            typewriter.RequestSkip();
+            Engine.Wait(0.1f);
+            Assert.Equal(5, body.maxVisibleCharacters);
+
+            typewriter.RequestSkip();
+            Engine.Wait(0.9f);
+            Assert.Equal((2, 5), (body.pageToDisplay, body.maxVisibleCharacters));
+            var shown = new List<int>();
+            for (int i = 0; i < 120 && typewriter.IsPlaying; i++)
+            {
+                Engine.Step();
+                shown.Add(body.maxVisibleCharacters);
+            }
+
+            Assert.False(typewriter.IsPlaying);
+            Assert.Equal(new[] { 6, 7, 8, 9, 10 }, shown.Where(n => n > 5 && n <= 10).Distinct());
+            Assert.DoesNotContain(shown, n => n > 10 && n < int.MaxValue);
         }
 
         private static string Describe(DialogueToken token)

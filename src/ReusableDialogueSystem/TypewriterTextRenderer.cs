@@ -255,7 +255,9 @@ namespace ReusableDialogueSystem
                     _skipRequested = false;
                     if (HasMorePagesAfterCurrent())
                     {
-                        yield return WaitForPageAdvance();
+                        // Typing goes on from the next page's first glyph, once the page break
+                        // below has waited for the click and shown that page.
+                        glyphIndex = _revealedCharacters;
                     }
                     else
                     {
