@@ -238,6 +238,10 @@ namespace KingdomOfPromises.Tests
             Assert.Equal("EndingTitleText: ИСТИННЫЙ КОРОЛЬ", Line("EndingTitleText"));
             Assert.True(KopV2SaveSystem.IsAchievementUnlocked(KopV2Ids.AchievementTrueKing));
             Assert.False(KopV2SaveSystem.IsAchievementUnlocked(KopV2Ids.AchievementDontTrustClose));
+
+            Restart();
+            Click("ContinueButton");
+            Assert.Equal("EndingTitleText: ИСТИННЫЙ КОРОЛЬ", Line("EndingTitleText"));
         }
     }
 }

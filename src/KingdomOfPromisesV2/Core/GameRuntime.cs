@@ -149,6 +149,7 @@ namespace KingdomOfPromisesV2.Core
             if (state.CurrentBattle != null && state.CurrentBattle.IsFinished) Show(KopV2ScreenIds.BattleResult);
             else if (!string.IsNullOrEmpty(state.PendingDialogueId)) Show(KopV2ScreenIds.RegionDialogue);
             else if (state.Phase == RunPhase.Coronation) Show(KopV2ScreenIds.Coronation);
+            else if (state.IsAct2 && state.IsPointCompleted(KopV2Ids.Capital)) Show(KopV2ScreenIds.Ending);
             else ShowMap();
         }
 
