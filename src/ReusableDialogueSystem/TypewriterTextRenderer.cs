@@ -163,10 +163,15 @@ namespace ReusableDialogueSystem
             bodyText.pageToDisplay = 1;
             bodyText.text = richText ?? string.Empty;
             bodyText.maxVisibleCharacters = 0;
+            RebuildMesh();
+        }
+
+        private void RebuildMesh()
+        {
             bodyText.ForceMeshUpdate();
-            // The vertices are snapshotted while maxVisibleCharacters is 0. Letter pop restores
-            // from this snapshot every frame, so scaling never builds up from one frame to the
-            // next.
+            // The vertices are snapshotted after every mesh rebuild, so they hold the letters
+            // shown now. Letter pop restores from this snapshot every frame, so scaling never
+            // builds up from one frame to the next.
             _cachedMeshInfo = bodyText.textInfo != null ? bodyText.textInfo.CopyMeshInfoVertexData() : null;
             _hasCachedMeshInfo = _cachedMeshInfo != null && _cachedMeshInfo.Length > 0;
         }
@@ -276,7 +281,7 @@ namespace ReusableDialogueSystem
                     yield return WaitForPageAdvance();
                     // pageToDisplay is 1-based while TMP pageNumber is 0-based, hence the +1.
                     bodyText.pageToDisplay = Mathf.Max(1, nextPage + 1);
-                    bodyText.ForceMeshUpdate();
+                    RebuildMesh();
                 }
 
                 // Whitespace does not use up this budget when revealSpacesInstantly is on, so a
@@ -364,7 +369,7 @@ namespace ReusableDialogueSystem
             // The mesh is rebuilt after every character so that textInfo and the pop vertices
             // match what is shown.
             bodyText.maxVisibleCharacters = _revealedCharacters;
-            bodyText.ForceMeshUpdate();
+            RebuildMesh();
         }
 
         private int GetPageForVisibleCharacterIndex(int visibleCharacterIndex)
@@ -432,7 +437,7 @@ namespace ReusableDialogueSystem
             int lastIndex = Mathf.Max(textInfo.pageInfo[pageIndex].lastCharacterIndex + 1, _revealedCharacters);
             _revealedCharacters = lastIndex;
             bodyText.maxVisibleCharacters = lastIndex;
-            bodyText.ForceMeshUpdate();
+            RebuildMesh();
         }
 
         private IEnumerator WaitForPageAdvance()
@@ -461,7 +466,7 @@ namespace ReusableDialogueSystem
             bodyText.maxVisibleCharacters = int.MaxValue;
             _revealedCharacters = int.MaxValue / 2;
             _characterRevealTimes.Clear();
-            bodyText.ForceMeshUpdate();
+            RebuildMesh();
         }
 
         private void FinishPlaying()
