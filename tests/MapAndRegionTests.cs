@@ -1,5 +1,7 @@
 using System.Linq;
 using KingdomOfPromisesV2.Data;
+using KingdomOfPromisesV2.Editor;
+using TMPro;
 using UnityEngine;
 using UnityStandIn;
 using Xunit;
@@ -67,6 +69,23 @@ namespace KingdomOfPromises.Tests
             Engine.Key("up");
             Click("Choice - Взять обещание");
             TalkUntil("PointTitleText");
+        }
+
+        [Fact]
+        public void AnIncompleteDialogueViewInTheSceneIsRebuiltAndTheDialogueTypesInTheNewOne()
+        {
+            KopV2SceneMenu.CreateM1CoreScene();
+            var legacy = new GameObject("RegionDialogueViewRoot");
+            legacy.transform.SetParent(Engine.Find("region_dialogue_Screen").transform, false);
+            new GameObject("RegionDialogueBodyText").AddComponent<TextMeshProUGUI>().transform.SetParent(legacy.transform, false);
+            Engine.Step();
+            Click("StartButton");
+            Click("IntroContinueButton");
+            Click("ZeustOkButton");
+
+            Click("EnterButton");
+            Engine.Wait(0.2f);
+            Assert.StartsWith("RegionDialogueBodyText: Ваш", Line("RegionDialogueBodyText"));
         }
 
         [Fact]

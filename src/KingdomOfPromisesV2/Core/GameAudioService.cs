@@ -199,9 +199,9 @@ namespace KingdomOfPromisesV2.Core
             if (clip == null) return;
 
             EnsureSources();
-            // PlayOneShot multiplies this scale by the source volume, which ApplyVolume also sets
-            // to MasterVolume, so sounds play at about volume squared; 0.5 gives 0.25.
-            sfxSource.PlayOneShot(clip, MasterVolume);
+            // PlayOneShot multiplies this scale by the source volume, which ApplyVolume sets to
+            // MasterVolume, so sounds play at the master volume.
+            sfxSource.PlayOneShot(clip, 1f);
         }
     }
 }

@@ -534,7 +534,7 @@ public int GetUpgradeCost(string currentUnitId, string targetUnitId)
 
             db.Points.Add(Point("point_forest", "Лесные тропы", "Лиза", "Лесные разведчики хотят автономию и не доверяют ни старой короне, ни новой.",
                 "ОБЕЩАТЬ АВТОНОМИЮ", "ЗАХВАТИТЬ СЕТЬ РАЗВЕДКИ",
-                "promise_forest_autonomy", "unit_archer", "law_army_supply_theft", "unit_marksman", "Лучник",
+                "promise_forest_autonomy", "unit_archer", "law_army_supply_theft", "unit_marksman", "Стрелок",
                 "Обещание выполнено. Лес контролирует обычная коронная застава.",
                 "Обещание нарушено. Разведчики готовы стрелять за нового принца.",
                 "После грабежа лес стал разбойной сетью.",

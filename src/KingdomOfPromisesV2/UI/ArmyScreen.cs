@@ -237,7 +237,6 @@ namespace KingdomOfPromisesV2.UI
             // PreferredLine comes from the new unit's role, not its slot, so it can differ from
             // the line of the slot the unit is in.
             unit.PreferredLine = LineForUnit(next);
-            hintText.text = "Улучшено: " + current.Title + " → " + next.Title + ".";
 
             Bus.NotifyGameStateChanged();
             Bus.RequestZeustReport(new ZeustReportData
@@ -248,8 +247,9 @@ namespace KingdomOfPromisesV2.UI
                 Emotion = ZeustEmotion.Sly
             });
             // Refresh runs after the report request, so the tree redraws with the reduced XP and
-            // the new unit's options.
+            // the new unit's options. The hint comes after it, as Refresh sets the selection hint.
             Refresh();
+            hintText.text = "Улучшено: " + current.Title + " → " + next.Title + ".";
         }
 
         private ArmyUnitInstance GetSelectedUnit(GameState state)

@@ -1275,6 +1275,8 @@ namespace KingdomOfPromisesV2.UI
                 enemySlotTexts[i].text = "";
                 playerSlotImages[i].color = EmptyColor;
                 enemySlotImages[i].color = EmptyColor;
+                ApplyCardSprite(playerCardImages[i], "");
+                ApplyCardSprite(enemyCardImages[i], "");
                 SetVerticalHpFill(playerSlotFills[i], null, true);
                 SetVerticalHpFill(enemySlotFills[i], null, true);
                 SetStatusIcon(playerStatusIcons[i], null);

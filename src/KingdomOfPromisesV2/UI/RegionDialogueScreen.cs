@@ -475,9 +475,12 @@ namespace KingdomOfPromisesV2.UI
                 return;
             }
 
-            // The rename keeps later FindDeep lookups by the original name from finding the
-            // disabled object again.
-            target.name = target.name + "_LegacyDisabled";
+            // The rename of the object and every child keeps later FindDeep lookups by the
+            // original names from finding the disabled objects again.
+            foreach (Transform child in target.GetComponentsInChildren<Transform>(true))
+            {
+                child.name = child.name + "_LegacyDisabled";
+            }
             target.gameObject.SetActive(false);
         }
 
