@@ -495,14 +495,13 @@ namespace ReusableDialogueSystem
                 image.type = Image.Type.Simple;
                 image.color = Color.white;
 
-                var buttonComponent = go.GetComponent<Button>();
-                var colors = buttonComponent.colors;
-                colors.normalColor = new Color(1f, 1f, 1f, 1f);
-                colors.highlightedColor = new Color(1f, 1f, 1f, 1f);
-                colors.pressedColor = new Color(1f, 1f, 1f, 1f);
+                var colors = button.colors;
+                colors.normalColor = Color.white;
+                colors.highlightedColor = Color.white;
+                colors.pressedColor = Color.white;
                 colors.selectedColor = Color.white;
                 colors.fadeDuration = 0.06f;
-                buttonComponent.colors = colors;
+                button.colors = colors;
 
                 var labelGo = new GameObject("Label", typeof(RectTransform), typeof(TextMeshProUGUI));
                 labelGo.transform.SetParent(go.transform, false);
