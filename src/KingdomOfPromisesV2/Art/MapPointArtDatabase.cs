@@ -9,7 +9,7 @@ namespace KingdomOfPromisesV2.Art
     /// KingdomOfPromisesV2/Assets/KopV2/Resources/KopV2/MapPoints/*.png
     /// 7 файлов: 6 обычных точек + общий BurnedOrRaided.
     /// </summary>
-    [CreateAssetMenuAttribute(
+    [CreateAssetMenu(
         fileName = "MapPointArtDatabase",
         menuName = "Kingdom Of Promises/Map Point Art Database")]
     public class MapPointArtDatabase : ScriptableObject

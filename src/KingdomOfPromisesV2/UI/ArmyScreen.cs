@@ -524,7 +524,7 @@ namespace KingdomOfPromisesV2.UI
             // (from 2 to 24), so the art stays visible above it.
             if (hasArt)
             {
-                rt.anchorMin = new Vector2(0f, 0f);
+                rt.anchorMin = Vector2.zero;
                 rt.anchorMax = new Vector2(1f, 0f);
                 rt.pivot = new Vector2(0.5f, 0f);
                 rt.offsetMin = new Vector2(2f, 2f);

@@ -453,7 +453,7 @@ namespace KingdomOfPromisesV2.UI
 
             if (hasArt)
             {
-                rt.anchorMin = new Vector2(0f, 0f);
+                rt.anchorMin = Vector2.zero;
                 rt.anchorMax = new Vector2(1f, 0f);
                 rt.pivot = new Vector2(0.5f, 0f);
                 rt.offsetMin = new Vector2(2f, 2f);
@@ -769,7 +769,7 @@ namespace KingdomOfPromisesV2.UI
             }
 
             overlay.gameObject.SetActive(visible);
-            overlay.color = visible ? new Color(0f, 0f, 0f, 0.88f) : new Color(0f, 0f, 0f, 0f);
+            overlay.color = visible ? new Color(0f, 0f, 0f, 0.88f) : Color.clear;
         }
 
         private void ResetBattleVisualState()

@@ -74,7 +74,7 @@ namespace KingdomOfPromisesV2.UI
                 return;
 
             // Заливка строго снизу вверх.
-            rect.anchorMin = new Vector2(0f, 0f);
+            rect.anchorMin = Vector2.zero;
             // The top anchor follows the fill fraction and offsets are zeroed. So current 0.4
             // covers exactly the bottom 40% of the parent.
             rect.anchorMax = new Vector2(1f, current);

@@ -175,7 +175,7 @@ namespace KingdomOfPromisesV2.UI
             else
             {
                 imageRect.sizeDelta = new Vector2(96f, 96f);
-                imageRect.anchoredPosition = new Vector2(0f, 0f);
+                imageRect.anchoredPosition = Vector2.zero;
             }
 
             Image image = imageObject.AddComponent<Image>();

@@ -551,7 +551,7 @@ namespace KingdomOfPromisesV2.UI
 
                 if (parts.Count > 0)
                 {
-                    feature = "Законы Змееуста: " + string.Join(", ", parts.ToArray()) + ". " + feature;
+                    feature = "Законы Змееуста: " + string.Join(", ", parts) + ". " + feature;
                 }
             }
 
