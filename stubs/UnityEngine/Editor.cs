@@ -15,11 +15,3 @@ namespace UnityEditor
         public string menuItem { get; }
     }
 }
-
-// Stand-in for UnityEngine.SceneManagement: the game only imports the namespace.
-namespace UnityEngine.SceneManagement
-{
-    internal static class SceneManagementNamespace
-    {
-    }
-}
